@@ -1336,7 +1336,8 @@ namespace ChargeMaster3
 		ChargeData.DeviceFounded = true;
 		label_usbstate.Image = ResourceImage.Usb_Connect;	
 		ChargeData.sendCmdStatus = 1;
-		ChargeData.waitAck = false;
+		ChargeData.soldId = 0;
+		waitAck = false;
 		
 		timer1.Start() ;
 		sysForm.usbon=true;
@@ -1472,8 +1473,8 @@ bool Send_USB_CMD(int Solt,byte CMD)
 		if(ChargeData.advEndV[6]>2450) //RESET END_V
 			ChargeData.advEndV[6]=2400;
 			
-		outPacket[j++] = (byte)(ChargeData.advEndV[ChargeData.Type[Solt]]/256);
-		outPacket[j++] = (byte)(ChargeData.advEndV[ChargeData.Type[Solt]]%256);
+		outPacket[j++] = (byte)(ChargeData.advEndV[ChargeData.Type[Solt]]*ChargeData.Cells[Solt]/256);
+		outPacket[j++] = (byte)(ChargeData.advEndV[ChargeData.Type[Solt]]*ChargeData.Cells[Solt]%256);
 		
 		outPacket[j++] = (byte)(ChargeData.advTrick/256);
 		outPacket[j++] = (byte)(ChargeData.advTrick%256);
@@ -2053,7 +2054,7 @@ bool Send_USB_CMD(int Solt,byte CMD)
 			ChargeData.Sys_bBuzzer[i] = inPacket[j++];	//byte 4
 			ChargeData.Sys_bCapCut[i] = inPacket[j++];	//byte 5
 			ChargeData.Sys_bTimeCut[i] = inPacket[j++]; //byte 6
-			ChargeData.Tem_Unit[i] = inPacket[j++];		//byte 7
+			ChargeData.Sys_tUnit[i] = inPacket[j++];		//byte 7
 			
 			ChargeData.Sys_CutCap[i] = inPacket[j++] * 256 + inPacket[j++]; //byte 8 9
 			ChargeData.Sys_CutTime[i] = inPacket[j++] * 256 + inPacket[j++];	//byteA byteB
