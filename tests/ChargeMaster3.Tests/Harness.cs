@@ -224,7 +224,13 @@ namespace ChargeMaster3.Tests
 
 		public T Get<T>(string field)
 		{
-			return (T)typeof(MainWindow).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Window);
+			return Field<T>(Window, field);
+		}
+
+		/// <summary>A private field of one of the program's objects.</summary>
+		public static T Field<T>(object owner, string field)
+		{
+			return (T)owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 		}
 
 		public ChargeWindow Charge { get { return Get<ChargeWindow>("chgForm"); } }
@@ -238,6 +244,11 @@ namespace ChargeMaster3.Tests
 			Label target = Get<Label>(label);
 			typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, new object[] { e });
 			typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, new object[] { e });
+		}
+
+		public static void Click(Control control)
+		{
+			typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
 		}
 
 		/// <summary>Waits for the start sequence to end in status polling.</summary>

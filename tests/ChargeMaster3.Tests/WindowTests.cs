@@ -22,6 +22,9 @@ namespace ChargeMaster3.Tests
 					Assert.Same(app.Get<HelpWindow>("helpForm"), app.Shown);
 					app.Press("label_ChargeMain");
 					Assert.Same(app.Charge, app.Shown);
+
+					App.Click(app.Get<Label>("label_FormClose"));
+					Ui.WaitFor(() => !app.Window.Visible);
 				}
 			});
 		}
