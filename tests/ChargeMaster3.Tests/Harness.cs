@@ -87,7 +87,7 @@ namespace ChargeMaster3.Tests
 			while (!condition())
 			{
 				if (DateTime.Now > end)
-					throw new TimeoutException("condition not met");
+					throw new TimeoutException("condition not met; messages: " + string.Join(" | ", Messages));
 				Application.DoEvents();
 				Thread.Sleep(10);
 			}
