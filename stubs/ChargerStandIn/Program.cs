@@ -92,13 +92,13 @@ namespace ChargerStandIn
 			}
 		}
 
-		//the most AC power each channel may draw, in W
+		//the AC power each channel may draw at first, in W (one byte in the protocol)
 		int MaxPower(int ch)
 		{
 			switch (CoreType)
 			{
 				case "100097": return ch == 0 ? 200 : 100;
-				case "100123": return ch == 0 ? 400 : 200;
+				case "100123": return ch == 0 ? 250 : 200;
 				case "100125": return 120;
 				default: return 100;
 			}
