@@ -22,6 +22,10 @@ namespace ChargeMaster3
 
 		public ProgramWindow()
 		{
+			string[] lines = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Programs.txt"));
+			programs = new string[lines.Length][];
+			for(int i = 0; i < lines.Length; i++)
+				programs[i] = lines[i].Split(',');
 			InitializeComponent();
 		}
 
@@ -32,13 +36,8 @@ namespace ChargeMaster3
 			this.button_Select = new Button();
 			this.SuspendLayout();
 
-			string[] lines = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Programs.txt"));
-			programs = new string[lines.Length][];
-			for(int i = 0; i < lines.Length; i++)
-			{
-				programs[i] = lines[i].Split(',');
-				this.listBox_Program.Items.Add(programs[i][0]);
-			}
+			foreach(string[] program in programs)
+				this.listBox_Program.Items.Add(program[0]);
 			this.listBox_Program.Location = new Point(20, 20);
 			this.listBox_Program.Size = new Size(400, 400);
 			this.listBox_Program.Font = new Font("Arial", 12F);

@@ -3,12 +3,12 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using ChargeMaster3;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -34,7 +34,7 @@ namespace ChargeMaster3.Tests
 				System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 50 };
 				closer.Tick += (s, e) =>
 				{
-					foreach (Form form in new List<Form>(Application.OpenForms.Cast()))
+					foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
 						if (form.GetType().Name == "MessageBoxForm")
 						{
 							Messages.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
@@ -48,12 +48,6 @@ namespace ChargeMaster3.Tests
 			thread.SetApartmentState(ApartmentState.STA);
 			thread.IsBackground = true;
 			thread.Start();
-		}
-
-		static IEnumerable<Form> Cast(this FormCollection forms)
-		{
-			foreach (Form form in forms)
-				yield return form;
 		}
 
 		public static void Run(Action test)
