@@ -621,9 +621,9 @@ namespace ChargeMaster3
 
 			bool send_err = false;
 			
-			// waitAck is shared with the timer1 status polling, not only the update handshake. The
-			// update flow sets and clears waitAck through outCodeDate and at completion.
-			if(waitAck)
+			// The update waits for its own replies on ChargeData.waitAck2; waitAck belongs to the
+			// timer1 status polling.
+			if(ChargeData.waitAck2)
 		    {
 				if(ChargeData.dataReceived)
 				{
@@ -634,58 +634,57 @@ namespace ChargeMaster3
 				}
 				else
 				{
-					// About 20 × 80 ms = 1.6 s without a reply. Only a missing get_information
-					// reply stops timer3. The nested messages below test other request values, so
-					// none of them can be shown here.
+					// About 20 × 80 ms = 1.6 s without a reply stops the update and names the
+					// request that went unanswered. Until then the tick only waits.
 					if(++timerCounter >= 20)
 					{
 						timerCounter = 0;
-						if(request==REQENUM.get_information)
-						{
-							ChargeData.waitAck2 = false;
-							timer3.Enabled = false;
-							sysForm.timer3enable = false;
-							
-							if(request == REQENUM.start_updata)
-								MessageBox.Show("start updata err1");
-							else if(request == REQENUM.start_vector)
-								MessageBox.Show("start vector err1");
-							else if(request == REQENUM.get_result)
-								MessageBox.Show("get result err1");
-						}
-
-					
-						return;
-					
-					}
-						
-
-					// send_err can only be true after a reply has arrived, but this check sits in
-					// the no-reply branch. A rejected reply therefore leads here only on a later
-					// tick.
-					if(send_err)
-					{
+						ChargeData.waitAck2 = false;
 						timer3.Enabled = false;
 						sysForm.timer3enable = false;
-						if(request == REQENUM.start_updata)
-							MessageBox.Show("start updata err2");
-						else if(request == REQENUM.start_vector)
-							MessageBox.Show("start vector err2");
-						else if(request == REQENUM.get_result)
-							MessageBox.Show("get result err2");
 						
-						timerCounter = 0;
+						if(request == REQENUM.start_updata)
+							MessageBox.Show("start updata err1");
+						else if(request == REQENUM.start_vector)
+							MessageBox.Show("start vector err1");
+						else if(request == REQENUM.get_result)
+							MessageBox.Show("get result err1");
 						sysForm.button_CheckVersion.Enabled = true;
 						sysForm.button_Updata.Enabled = false;
 						sysForm.button_1SendTodevice.Enabled=true;
 						sysForm.button_1LoadFromDevice.Enabled=true;
-						sysForm.button_2SendTodevice.Enabled=true;	
-						sysForm.button_2LoadFromDevice.Enabled=true;			
-					   ChargeData.onChargeLock = false;
-					  ChargeData.updating = false;
-						return;
-					
+						sysForm.button_2SendTodevice.Enabled=true;
+						sysForm.button_2LoadFromDevice.Enabled=true;
+						ChargeData.onChargeLock = false;
+						ChargeData.updating = false;
 					}
+					return;
+				}
+
+				// A rejected reply stops the update and names the request it answered.
+				if(send_err)
+				{
+					timer3.Enabled = false;
+					sysForm.timer3enable = false;
+					if(request == REQENUM.start_updata)
+						MessageBox.Show("start updata err2");
+					else if(request == REQENUM.start_vector)
+						MessageBox.Show("start vector err2");
+					else if(request == REQENUM.get_result)
+						MessageBox.Show("get result err2");
+					
+					timerCounter = 0;
+					sysForm.button_CheckVersion.Enabled = true;
+					sysForm.button_Updata.Enabled = false;
+					sysForm.button_1SendTodevice.Enabled=true;
+					sysForm.button_1LoadFromDevice.Enabled=true;
+					sysForm.button_2SendTodevice.Enabled=true;	
+					sysForm.button_2LoadFromDevice.Enabled=true;			
+				   ChargeData.onChargeLock = false;
+				  ChargeData.updating = false;
+					return;
+				
+				}
 
 					
 				}
@@ -720,8 +719,8 @@ namespace ChargeMaster3
 			}
 			else if(updataStep == UPDATAENUM.check_result)
 			{
-				// This step does not inspect the get_result reply before sending
-				// execute-application and reporting success.
+				// The get_result reply has been checked above: a failed sum stops the update
+				// before this step.
 				outExecutApp();
 				vectorStart = false;
 					
@@ -742,7 +741,6 @@ namespace ChargeMaster3
 			waitAck = false;
 					ChargeData.updating = false;
 
-			}
 			}
 	}
 		
@@ -806,7 +804,7 @@ namespace ChargeMaster3
 			if(!vectorStart)
 			{
 			  outVectorStart();
-			  waitAck = true;
+			  ChargeData.waitAck2 = true;
 			timerCounter = 0;
 			request = REQENUM.start_vector;
 			}
@@ -835,7 +833,7 @@ namespace ChargeMaster3
 
 			int percent;
 			// max_add is zero if no data record was parsed. This line would then divide by zero,
-			// but UFirmware runs only with FileLoaded set, and an empty file never sets it.
+			// but UFirmware runs only with FileLoaded set, and a file without data never sets it.
 			percent = (addSend) * 100 / max_add; 
 
 			if(percent > 100)
@@ -1162,6 +1160,7 @@ namespace ChargeMaster3
 					usb.SpecifiedDevice.SendData(outPacket);
 
 					start_update = 0;
+					packet_counter = 0;
 					addSend = 0;
 					sysForm.progressBarX_Updata.Value=0;
 
@@ -1207,8 +1206,7 @@ namespace ChargeMaster3
 		int make_up = 0;
 		
 		// 131072 bytes are allocated, yet the length check below accepts no more than 114688 (112
-		// KiB). Data addresses past the 128 KiB buffer throw IndexOutOfRangeException before that
-		// check runs.
+		// KiB). Data addresses past the 128 KiB buffer are refused as too long at once.
 		byte[] retBuffer = new byte[131072];
 		string bStr = null;
 
@@ -1217,15 +1215,17 @@ namespace ChargeMaster3
 		{
 			retBuffer[j]=0xff;
 		}	
-        // Only the first character is checked. An empty string throws here instead of showing the
-        // message.
-        if(HexFile[i] != ':')
+        // Only the first character is checked here; digits that are not hex, or a record cut short,
+        // say the same below.
+        if(HexFile.Length == 0 || HexFile[i] != ':')
 		{
 			MessageBox.Show("Err hex");
 			FileLoaded=false;
 			return retBuffer;
 		}
 			
+        try
+        {
         while(i < HexFile.Length)
 		{
 		  if(HexFile[i] == ':')
@@ -1266,6 +1266,7 @@ namespace ChargeMaster3
 					// Any byte below the 0x08004000 base rejects the whole file, so the image
 					// always starts at that address.
 					if(address < 0x08004000){ MessageBox.Show("Not STM32 Hex File"); FileLoaded=false; return retBuffer;}
+					if(address - 0x08004000 >= retBuffer.Length){ MessageBox.Show("hex length Err!"); FileLoaded=false; return retBuffer;}
 					retBuffer[address - 0x08004000] = (byte)int.Parse(bStr, System.Globalization.NumberStyles.HexNumber);
 					bin_add++;
 					}
@@ -1288,12 +1289,20 @@ namespace ChargeMaster3
 		  // break. Any other character is skipped one at a time.
 		  i++;
 		}
+        }
+        catch(Exception exc) when (exc is FormatException || exc is ArgumentOutOfRangeException)
+        {
+			MessageBox.Show("Err hex");
+			FileLoaded=false;
+			return retBuffer;
+        }
 
-		// This rounds up to a multiple of 1024: 5000 becomes 5120. A size that is already aligned
-		// still gains a full 1024, so 4096 becomes 5120. The extra bytes are sent as 0xFF.
-		max_add += (1024 - max_add % 1024);
-		// 114688 bytes is 112 blocks of 1024. A larger image is refused and FileLoaded is cleared.
-		if(max_add>114688)
+		// This rounds up to a multiple of 1024: 5000 becomes 5120, and 4096 stays 4096. The extra
+		// bytes are sent as 0xFF.
+		max_add += (1024 - max_add % 1024) % 1024;
+		// 114688 bytes is 112 blocks of 1024. A larger image, or one without data, is refused and
+		// FileLoaded is cleared.
+		if(max_add == 0 || max_add>114688)
 		{
 		   MessageBox.Show("hex length Err!");
 		   FileLoaded=false;
@@ -1694,10 +1703,12 @@ bool Send_USB_CMD(int Solt,byte CMD)
 						MessageBox.Show("Send Data OK!");
 					}
 				}
-				else if(ChargeData.getStatusFlag)
+				else if(ChargeData.getStatusFlag && !ChargeData.updating)
 				{
 					/*
 						获取显示各路状态
+						A reply lost for 5 ticks is given up, so the next request goes out. No request
+						goes out during a firmware update, whose replies it would take.
 	 				 */
 					if(!waitAck && ChargeData.soldId < 2)
 					{
@@ -1716,6 +1727,7 @@ bool Send_USB_CMD(int Solt,byte CMD)
 					{
 						if(++timeout >= 5)
 						{
+							waitAck = false;
 							return;
 						}
 					}
@@ -2120,7 +2132,7 @@ bool Send_USB_CMD(int Solt,byte CMD)
 				// checked, so the slider's own range decides.
 				if(ChargeData.Sys_CutTem[i] < 20)	ChargeData.Sys_CutTem[i] = 20;           //可调温度在20~80之间
 
-				 if(sysForm.switchButton_1SetCutTime.Value)
+				 if(sysForm.switchButton_1SetCutTemp.Value)
 		    	sysForm.colorSlider_1SetCutTemp.Value = ChargeData.Sys_CutTem[i];
 				
 				
@@ -2936,11 +2948,14 @@ private void Get_B6DUO_ChargeInfo()
 					
 			//获取注册表中的浏览器的安装路径
 			Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(@"http\shell\open\command");
-			// The registry command is trimmed by its last 8 characters to leave the browser
-			// executable path.
-			string s = key.GetValue("").ToString();
+			// The registry command is the browser's path, quoted or up to the first space, then its
+			// arguments, where %1 stands for the address. Without a registered browser nothing opens.
+			string s = key == null ? null : key.GetValue("") as string;
+			if(string.IsNullOrEmpty(s)) return;
+			int end = s.StartsWith("\"") ? s.IndexOf('"', 1) + 1 : s.IndexOf(' ');
+			if(end <= 0) end = s.Length;
 			//启动浏览器打开指定网址
-			Process.Start(s.Substring(0,s.Length-8), "https://www.charger-vendor.example/");
+			Process.Start(s.Substring(0, end).Trim('"'), s.Substring(end).Trim().Replace("%1", "https://www.charger-vendor.example/"));
 		}
 		
 		private void label_FormMini_Click(object sender, EventArgs e)

@@ -65,7 +65,7 @@ namespace ChargeMaster3.Tests
 				string dir = Path.Combine(Path.GetTempPath(), "logo" + Guid.NewGuid().ToString("N"));
 				Directory.CreateDirectory(dir);
 				string browser = Path.Combine(dir, "browser"), opened = Path.Combine(dir, "opened");
-				File.WriteAllText(browser, "#!/bin/sh\necho \"$1\" > " + opened + "\n");
+				File.WriteAllText(browser, "#!/bin/sh\necho \"$@\" > " + opened + "\n");
 				Process.Start("chmod", "+x " + browser).WaitForExit();
 				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", dir);
 				Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"http\shell\open\command").SetValue("", browser + " -- \"%1\"");
@@ -73,7 +73,16 @@ namespace ChargeMaster3.Tests
 				{
 					app.Press("label1");
 					Ui.WaitFor(() => File.Exists(opened) && File.ReadAllText(opened).Length > 0);
-					Assert.Equal("https://www.charger-vendor.example/\n", File.ReadAllText(opened));
+					Assert.Equal("-- https://www.charger-vendor.example/\n", File.ReadAllText(opened));
+
+					File.Delete(opened);
+					Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"http\shell\open\command").SetValue("", "\"" + browser + "\" -url \"%1\"");
+					app.Press("label1");
+					Ui.WaitFor(() => File.Exists(opened) && File.ReadAllText(opened).Length > 0);
+					Assert.Equal("-url https://www.charger-vendor.example/\n", File.ReadAllText(opened));
+
+					Microsoft.Win32.Registry.ClassesRoot.DeleteSubKeyTree("http");
+					app.Press("label1");      // no browser registered: nothing opens
 				}
 			});
 		}

@@ -94,6 +94,17 @@ namespace ChargeMaster3.Tests
 			}
 		}
 
+		/// <summary>Waits for the charger, shows the System screen and picks a HEX file of 4 bytes.</summary>
+		static Bootloader PickHexFile(App app)
+		{
+			app.Connected();
+			app.Press("label_SystemMain");
+			string hex = Path.Combine(Path.GetTempPath(), "B6_V3.05.hex");
+			File.WriteAllText(hex, ":020000040800F2\n:0440000001020304EE\n:00000001FF\n");
+			App.Field<OpenFileDialog>(app.System, "openFileDialog_Hex").FileName = hex;
+			return new Bootloader();
+		}
+
 		[Fact]
 		public void FirmwareUpdateSendsTheHexImage()
 		{
@@ -101,13 +112,9 @@ namespace ChargeMaster3.Tests
 			{
 				using (App app = new App())
 				{
-					app.Connected();
-					app.Press("label_SystemMain");
-					Bootloader boot = new Bootloader();
+					Bootloader boot = PickHexFile(app);
 					app.Charger.Answer = q => boot.Answer(q, app.Charger);
-					string hex = Path.Combine(Path.GetTempPath(), "B6_V3.05.hex");
-					File.WriteAllText(hex, ":020000040800F2\n:0440000001020304EE\n:00000001FF\n");
-					App.Field<OpenFileDialog>(app.System, "openFileDialog_Hex").FileName = hex;
+					Ui.WaitFor(() => !app.Get<bool>("waitAck"));      // no status reply outstanding
 					app.System.button_Updata.Enabled = true;
 					app.System.button_Updata.PerformClick();
 					Assert.True(ChargeData.updating);
@@ -119,6 +126,31 @@ namespace ChargeMaster3.Tests
 					Assert.Equal("Version:B6_V3.05", app.System.label_Version.Text);
 					Assert.False(ChargeData.updating);
 					Assert.True(app.System.button_1SendTodevice.Enabled);
+				}
+			});
+		}
+
+		[Fact]
+		public void FirmwareUpdateStopsWhenTheChargerFallsSilentOrRefusesTheSum()
+		{
+			Ui.Run(() =>
+			{
+				using (App app = new App())
+				{
+					Bootloader boot = PickHexFile(app);
+					app.Charger.Answer = q => q[1] == 1 ? null : boot.Answer(q, app.Charger);
+					app.System.button_Updata.Enabled = true;
+					app.System.button_Updata.PerformClick();
+					Ui.WaitFor(() => !ChargeData.updating, 60);
+					Assert.Equal(new[] { "start updata err1" }, Ui.Messages);
+					Assert.True(app.System.button_1SendTodevice.Enabled);
+
+					app.Charger.Answer = q => { if (q[1] == 3) q[2]++; return boot.Answer(q, app.Charger); };
+					app.System.button_Updata.Enabled = true;
+					app.System.button_Updata.PerformClick();
+					Ui.WaitFor(() => !ChargeData.updating, 60);
+					Assert.Equal(new[] { "start updata err1", "get result err2" }, Ui.Messages);
+					Assert.True(app.System.button_CheckVersion.Enabled);
 				}
 			});
 		}
@@ -161,6 +193,11 @@ namespace ChargeMaster3.Tests
 					convert(":020000040800F2\n:023FFE00AABBCC\n");
 					Assert.Equal("Not STM32 Hex File", Ui.Messages.Last());
 					Assert.False(app.Get<bool>("FileLoaded"));
+
+					convert(":020000040802F0\n:02400000010203\n");      // past the 128 KiB buffer
+					convert("");
+					convert(":020000040800F2\n:044000000102030G04EE\n");
+					Assert.Equal(new[] { "Not STM32 Hex File", "hex length Err!", "Err hex", "Err hex" }, Ui.Messages);
 				}
 			});
 		}
