@@ -634,39 +634,30 @@ namespace ChargeMaster3
 				}
 				else
 				{
-					// About 20 × 80 ms = 1.6 s without a reply stops the update and names the
-					// request that went unanswered. Until then the tick only waits.
-					if(++timerCounter >= 20)
+					// About 20 × 80 ms = 1.6 s without a reply stops the update below. Until then the
+					// tick only waits.
+					if(++timerCounter < 20)
+						return;
+					send_err = true;
+				}
+
+				// No reply, or a rejected one, stops the update and names the request. waitAck2 is
+				// still set only when no reply came.
+				if(send_err)
+				{
+					timer3.Enabled = false;
+					sysForm.timer3enable = false;
+					if(ChargeData.waitAck2)
 					{
-						timerCounter = 0;
 						ChargeData.waitAck2 = false;
-						timer3.Enabled = false;
-						sysForm.timer3enable = false;
-						
 						if(request == REQENUM.start_updata)
 							MessageBox.Show("start updata err1");
 						else if(request == REQENUM.start_vector)
 							MessageBox.Show("start vector err1");
 						else if(request == REQENUM.get_result)
 							MessageBox.Show("get result err1");
-						sysForm.button_CheckVersion.Enabled = true;
-						sysForm.button_Updata.Enabled = false;
-						sysForm.button_1SendTodevice.Enabled=true;
-						sysForm.button_1LoadFromDevice.Enabled=true;
-						sysForm.button_2SendTodevice.Enabled=true;
-						sysForm.button_2LoadFromDevice.Enabled=true;
-						ChargeData.onChargeLock = false;
-						ChargeData.updating = false;
 					}
-					return;
-				}
-
-				// A rejected reply stops the update and names the request it answered.
-				if(send_err)
-				{
-					timer3.Enabled = false;
-					sysForm.timer3enable = false;
-					if(request == REQENUM.start_updata)
+					else if(request == REQENUM.start_updata)
 						MessageBox.Show("start updata err2");
 					else if(request == REQENUM.start_vector)
 						MessageBox.Show("start vector err2");
