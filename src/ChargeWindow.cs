@@ -39,7 +39,7 @@ namespace ChargeMaster3
 		public Label label_1Err, label_2Err;
 		public Label label_1Cell1, label_1Cell2, label_1Cell3, label_1Cell4, label_1Cell5, label_1Cell6, label_1Cell7;
 		public Label label_2Cell1, label_2Cell2, label_2Cell3, label_2Cell4, label_2Cell5, label_2Cell6, label_2Cell7;
-		public Label label16, label17;     //captions of cell 7
+		public Label label_1Cell7Caption, label_2Cell7Caption;
 		public ZedGraphControl zedGraphControl1, zedGraphControl2;
 
 		//battery types in the order of ChargeData.advEndV and advCutV
@@ -104,8 +104,8 @@ namespace ChargeMaster3
 			this.label_2Cell1 = Cell(1, 1); this.label_2Cell2 = Cell(1, 2); this.label_2Cell3 = Cell(1, 3);
 			this.label_2Cell4 = Cell(1, 4); this.label_2Cell5 = Cell(1, 5); this.label_2Cell6 = Cell(1, 6);
 			this.label_2Cell7 = Cell(1, 7);
-			this.label16 = Caption("Cell7", 6 * 75 + 10, 232, 70);
-			this.label17 = Caption("Cell7", 540 + 6 * 75 + 10, 232, 70);
+			this.label_1Cell7Caption = Caption("Cell7", 6 * 75 + 10, 232, 70);
+			this.label_2Cell7Caption = Caption("Cell7", 540 + 6 * 75 + 10, 232, 70);
 
 			this.zedGraphControl1 = Graph(0);
 			this.zedGraphControl2 = Graph(1);

@@ -43,7 +43,7 @@ namespace ChargeMaster3
 		private ProgramWindow proForm=new ProgramWindow();
 		private HelpWindow helpForm=new HelpWindow();	
 		
-		private Label label1;
+		private Label label_Logo;
 		private Label label_usbstate;
 		private Label label_ChargeMain;
 		private Label label_SystemMain;
@@ -51,7 +51,7 @@ namespace ChargeMaster3
 		private Label label_HelpMain;
 		private Label label_FormMini;
 		private Label label_FormClose;
-		private Label label2;
+		private Label label_Title;
 		private Label label_MachineType;
 		private Panel panel_Main;
         
@@ -239,14 +239,14 @@ namespace ChargeMaster3
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(MainWindow));
 			this.label_FormMini = new System.Windows.Forms.Label();
 			this.label_FormClose = new System.Windows.Forms.Label();
-			this.label2 = new System.Windows.Forms.Label();
+			this.label_Title = new System.Windows.Forms.Label();
 			this.label_MachineType = new System.Windows.Forms.Label();
 			this.label_HelpMain = new System.Windows.Forms.Label();
 			this.label_ProgramMain = new System.Windows.Forms.Label();
 			this.label_SystemMain = new System.Windows.Forms.Label();
 			this.label_ChargeMain = new System.Windows.Forms.Label();
 			this.label_usbstate = new System.Windows.Forms.Label();
-			this.label1 = new System.Windows.Forms.Label();
+			this.label_Logo = new System.Windows.Forms.Label();
 			this.timer1 = new System.Windows.Forms.Timer(this.components);
 			this.timer2 = new System.Windows.Forms.Timer(this.components);
 			this.timer3 = new System.Windows.Forms.Timer(this.components);
@@ -286,17 +286,17 @@ namespace ChargeMaster3
 			this.label_FormClose.MouseEnter += new System.EventHandler(this.label_FormClose_MouseEnter);
 			this.label_FormClose.MouseLeave += new System.EventHandler(this.label_FormClose_MouseLeave);
 			// 
-			// label2
+			// label_Title
 			// 
-			this.label2.AutoSize = true;
-			this.label2.BackColor = System.Drawing.Color.Transparent;
-			this.label2.Font = new System.Drawing.Font("Arial", 18F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-			this.label2.ForeColor = System.Drawing.Color.White;
-			this.label2.Location = new System.Drawing.Point(220, 25);
-			this.label2.Name = "label2";
-			this.label2.Size = new System.Drawing.Size(252, 27);
-			this.label2.TabIndex = 18;
-			this.label2.Text = "Charge Tracker  V3.04";
+			this.label_Title.AutoSize = true;
+			this.label_Title.BackColor = System.Drawing.Color.Transparent;
+			this.label_Title.Font = new System.Drawing.Font("Arial", 18F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+			this.label_Title.ForeColor = System.Drawing.Color.White;
+			this.label_Title.Location = new System.Drawing.Point(220, 25);
+			this.label_Title.Name = "label_Title";
+			this.label_Title.Size = new System.Drawing.Size(252, 27);
+			this.label_Title.TabIndex = 18;
+			this.label_Title.Text = "Charge Tracker  V3.04";
 			// 
 			// label_MachineType
 			// 
@@ -374,18 +374,18 @@ namespace ChargeMaster3
 			this.label_usbstate.Size = new System.Drawing.Size(190, 25);
 			this.label_usbstate.TabIndex = 7;
 			// 
-			// label1
+			// label_Logo
 			// 
-			this.label1.BackColor = System.Drawing.Color.Transparent;
-			this.label1.Image = global::ChargeMaster3.Properties.Resources.OL;
-			this.label1.Location = new System.Drawing.Point(0, 0);
-			this.label1.Name = "label1";
-			this.label1.Size = new System.Drawing.Size(190, 80);
-			this.label1.TabIndex = 2;
-			this.label1.MouseDown += new System.Windows.Forms.MouseEventHandler(this.label1_MouseDown);
-			this.label1.MouseEnter += new System.EventHandler(this.label1_MouseEnter);
-			this.label1.MouseLeave += new System.EventHandler(this.label1_MouseLeave);
-			this.label1.MouseUp += new System.Windows.Forms.MouseEventHandler(this.label1_MouseUp);
+			this.label_Logo.BackColor = System.Drawing.Color.Transparent;
+			this.label_Logo.Image = global::ChargeMaster3.Properties.Resources.OL;
+			this.label_Logo.Location = new System.Drawing.Point(0, 0);
+			this.label_Logo.Name = "label_Logo";
+			this.label_Logo.Size = new System.Drawing.Size(190, 80);
+			this.label_Logo.TabIndex = 2;
+			this.label_Logo.MouseDown += new System.Windows.Forms.MouseEventHandler(this.label_Logo_MouseDown);
+			this.label_Logo.MouseEnter += new System.EventHandler(this.label_Logo_MouseEnter);
+			this.label_Logo.MouseLeave += new System.EventHandler(this.label_Logo_MouseLeave);
+			this.label_Logo.MouseUp += new System.Windows.Forms.MouseEventHandler(this.label_Logo_MouseUp);
 			// 
 			// timer1
 			// 
@@ -416,7 +416,7 @@ namespace ChargeMaster3
 			this.ClientSize = new System.Drawing.Size(1280, 730);
 			this.Controls.Add(this.panel_Main);
 			this.Controls.Add(this.label_MachineType);
-			this.Controls.Add(this.label2);
+			this.Controls.Add(this.label_Title);
 			this.Controls.Add(this.label_FormClose);
 			this.Controls.Add(this.label_FormMini);
 			this.Controls.Add(this.label_HelpMain);
@@ -424,7 +424,7 @@ namespace ChargeMaster3
 			this.Controls.Add(this.label_SystemMain);
 			this.Controls.Add(this.label_ChargeMain);
 			this.Controls.Add(this.label_usbstate);
-			this.Controls.Add(this.label1);
+			this.Controls.Add(this.label_Logo);
 			this.DoubleBuffered = true;
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
 			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
@@ -432,8 +432,8 @@ namespace ChargeMaster3
 			this.Opacity = 0.99D;
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "Charge Tracker ";
-			this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.Form1_MouseDown);
-			this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.Form1_MouseMove);
+			this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.MainWindow_MouseDown);
+			this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.MainWindow_MouseMove);
 			this.ResumeLayout(false);
 			this.PerformLayout();
 		}
@@ -2244,9 +2244,9 @@ bool Send_USB_CMD(int Solt,byte CMD)
 				sysForm.colorSlider_2SetACMaxPower.Maximum=100;
 				sysForm.colorSlider_2SetACMaxPower.Minimum=0;
 				chgForm.label_1Cell7.Visible=false;
-				chgForm.label16.Visible=false;
+				chgForm.label_1Cell7Caption.Visible=false;
 				chgForm.label_2Cell7.Visible=false;
-				chgForm.label17.Visible=false;
+				chgForm.label_2Cell7Caption.Visible=false;
 		     }
 		  else  if(Machine_info.core_type=="100097") 
 		      {     label_MachineType.Text="D200";
@@ -2255,9 +2255,9 @@ bool Send_USB_CMD(int Solt,byte CMD)
 					sysForm.colorSlider_2SetACMaxPower.Maximum=100;
 					sysForm.colorSlider_2SetACMaxPower.Minimum=0;
 					chgForm.label_1Cell7.Visible=false;
-					chgForm.label16.Visible=false;
+					chgForm.label_1Cell7Caption.Visible=false;
 					chgForm.label_2Cell7.Visible=false;
-					chgForm.label17.Visible=false;
+					chgForm.label_2Cell7Caption.Visible=false;
 		       }
 		        else  if(Machine_info.core_type=="100123") 
 		      {    label_MachineType.Text="D400";
@@ -2294,9 +2294,9 @@ bool Send_USB_CMD(int Solt,byte CMD)
 				sysForm.colorSlider_2SetACMaxPower.Maximum=100;
 				sysForm.colorSlider_2SetACMaxPower.Minimum=0;
 				chgForm.label_1Cell7.Visible=false;
-				chgForm.label16.Visible=false;
+				chgForm.label_1Cell7Caption.Visible=false;
 				chgForm.label_2Cell7.Visible=false;
-				chgForm.label17.Visible=false;
+				chgForm.label_2Cell7Caption.Visible=false;
 		       }
 		        else  if(Machine_info.core_type=="100125") 
 		      {      label_MachineType.Text="D250";
@@ -2305,9 +2305,9 @@ bool Send_USB_CMD(int Solt,byte CMD)
 			       sysForm.colorSlider_2SetACMaxPower.Maximum=120;
 				   sysForm.colorSlider_2SetACMaxPower.Minimum=50;
 				   chgForm.label_1Cell7.Visible=false;
-				   chgForm.label16.Visible=false;
+				   chgForm.label_1Cell7Caption.Visible=false;
 				   chgForm.label_2Cell7.Visible=false;
-				   chgForm.label17.Visible=false;
+				   chgForm.label_2Cell7Caption.Visible=false;
 				   
 		       }
 		
@@ -2363,9 +2363,9 @@ bool Send_USB_CMD(int Solt,byte CMD)
 			sysForm.colorSlider_2SetACMaxPower.Maximum=100;
 			sysForm.colorSlider_2SetACMaxPower.Minimum=0;
 			chgForm.label_1Cell7.Visible=false;
-			chgForm.label16.Visible=false;
+			chgForm.label_1Cell7Caption.Visible=false;
 			chgForm.label_2Cell7.Visible=false;
-			chgForm.label17.Visible=false;
+			chgForm.label_2Cell7Caption.Visible=false;
 	    }
 	  else  if(Machine_info.core_type=="100097") 
 	      {label_MachineType.Text="D200";
@@ -2374,9 +2374,9 @@ bool Send_USB_CMD(int Solt,byte CMD)
 				sysForm.colorSlider_2SetACMaxPower.Maximum=100;
 				sysForm.colorSlider_2SetACMaxPower.Minimum=0;
 				chgForm.label_1Cell7.Visible=false;
-				chgForm.label16.Visible=false;
+				chgForm.label_1Cell7Caption.Visible=false;
 				chgForm.label_2Cell7.Visible=false;
-				chgForm.label17.Visible=false;
+				chgForm.label_2Cell7Caption.Visible=false;
 	       }
 	        else  if(Machine_info.core_type=="100123") 
 	      {label_MachineType.Text="D400";
@@ -2410,9 +2410,9 @@ bool Send_USB_CMD(int Solt,byte CMD)
 		sysForm.colorSlider_2SetACMaxPower.Maximum=100;
 		sysForm.colorSlider_2SetACMaxPower.Minimum=0;
 		chgForm.label_1Cell7.Visible=false;
-		chgForm.label16.Visible=false;
+		chgForm.label_1Cell7Caption.Visible=false;
 		chgForm.label_2Cell7.Visible=false;
-		chgForm.label17.Visible=false;
+		chgForm.label_2Cell7Caption.Visible=false;
 	       }
 	        else  if(Machine_info.core_type=="100125") 
 	      {label_MachineType.Text="D250";
@@ -2421,9 +2421,9 @@ bool Send_USB_CMD(int Solt,byte CMD)
 			sysForm.colorSlider_2SetACMaxPower.Maximum=120;
 			sysForm.colorSlider_2SetACMaxPower.Minimum=50;
 			chgForm.label_1Cell7.Visible=false;
-			chgForm.label16.Visible=false;
+			chgForm.label_1Cell7Caption.Visible=false;
 			chgForm.label_2Cell7.Visible=false;
-			chgForm.label17.Visible=false;
+			chgForm.label_2Cell7Caption.Visible=false;
 			
 	      }
 	
@@ -2743,13 +2743,13 @@ private void Get_B6DUO_ChargeInfo()
 		
 		#region Mouse_Move_Exit
 
-		private void Form1_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
+		private void MainWindow_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
 			this.formPoint = this.Location ;
 			this.mousePoint = Control.MousePosition ;	
 		}
 
-		private void Form1_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
+		private void MainWindow_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
 			if(e.Button == MouseButtons.Left)
 			{
@@ -2923,19 +2923,19 @@ private void Get_B6DUO_ChargeInfo()
 			this.label_HelpMain.Image = global::ChargeMaster3.ResourceImage.HelpMain_01;
 		}
 		
-		private void label1_MouseEnter(object sender, EventArgs e)
+		private void label_Logo_MouseEnter(object sender, EventArgs e)
 		{
-			label1.Image = global::ChargeMaster3.ResourceImage.SolraVan2;
+			label_Logo.Image = global::ChargeMaster3.ResourceImage.SolraVan2;
 		}
 
-		private void label1_MouseLeave(object sender, EventArgs e)
+		private void label_Logo_MouseLeave(object sender, EventArgs e)
 		{
-			label1.Image = global::ChargeMaster3.ResourceImage.SolraVan;
+			label_Logo.Image = global::ChargeMaster3.ResourceImage.SolraVan;
 		}
 
-		private void label1_MouseDown(object sender, MouseEventArgs e)
+		private void label_Logo_MouseDown(object sender, MouseEventArgs e)
 		{
-			label1.BorderStyle=BorderStyle.Fixed3D;
+			label_Logo.BorderStyle=BorderStyle.Fixed3D;
 					
 			//获取注册表中的浏览器的安装路径
 			Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(@"http\shell\open\command");
@@ -2995,9 +2995,9 @@ private void Get_B6DUO_ChargeInfo()
 			label_HelpMain.BorderStyle=BorderStyle.None;
 		}
 
-		private void label1_MouseUp(object sender, MouseEventArgs e)
+		private void label_Logo_MouseUp(object sender, MouseEventArgs e)
 		{
-			label1.BorderStyle=BorderStyle.None;
+			label_Logo.BorderStyle=BorderStyle.None;
 		}
 		
 		private void label_FormMini_MouseEnter(object sender, EventArgs e)

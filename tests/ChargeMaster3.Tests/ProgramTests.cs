@@ -71,18 +71,18 @@ namespace ChargeMaster3.Tests
 				Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"http\shell\open\command").SetValue("", browser + " -- \"%1\"");
 				using (App app = new App(false))
 				{
-					app.Press("label1");
+					app.Press("label_Logo");
 					Ui.WaitFor(() => File.Exists(opened) && File.ReadAllText(opened).Length > 0);
 					Assert.Equal("-- https://www.charger-vendor.example/\n", File.ReadAllText(opened));
 
 					File.Delete(opened);
 					Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"http\shell\open\command").SetValue("", "\"" + browser + "\" -url \"%1\"");
-					app.Press("label1");
+					app.Press("label_Logo");
 					Ui.WaitFor(() => File.Exists(opened) && File.ReadAllText(opened).Length > 0);
 					Assert.Equal("-url https://www.charger-vendor.example/\n", File.ReadAllText(opened));
 
 					Microsoft.Win32.Registry.ClassesRoot.DeleteSubKeyTree("http");
-					app.Press("label1");      // no browser registered: nothing opens
+					app.Press("label_Logo");      // no browser registered: nothing opens
 				}
 			});
 		}
