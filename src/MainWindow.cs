@@ -850,7 +850,7 @@ namespace ChargeMaster3
 		private bool outVectorCode()
 		{
 			 outPacket[0] = 0;
-		outPacket[1] = 3;
+		outPacket[1] = (byte)REQENUM.send_code;
 
 		for(int i=0;i<31;i++)
 		{
@@ -897,7 +897,7 @@ namespace ChargeMaster3
 
 
 			outPacket[0] = 0;
-		outPacket[1] = 2;
+		outPacket[1] = (byte)REQENUM.start_vector;
 		outPacket[2] = (byte)((vector >> 24) & 0xff);
 		outPacket[3] = (byte)((vector >> 16) & 0xff);
 		outPacket[4] = (byte)((vector >> 8) & 0xff);
@@ -1141,13 +1141,13 @@ namespace ChargeMaster3
 					// This frame follows the Send_USB_CMD layout: 0x0F start, length 3, command
 					// 0x88 (CMD_USB_UPDATE), then 0 and checksum 0x88, then the FF FF end marker.
 					outPacket[0] = 0;
-					outPacket[1] = 15;
+					outPacket[1] = UART_DATA_START;
 					outPacket[2] = 3;
-					outPacket[3] = 136;
+					outPacket[3] = CMD_USB_UPDATE;
 					outPacket[4] = 0;
 					outPacket[5] = 136;
-					outPacket[6] = 255;
-					outPacket[7] = 255;
+					outPacket[6] = DATA_END1;
+					outPacket[7] = DATA_END2;
 					usb.SpecifiedDevice.SendData(outPacket);
 
 					start_update = 0;
@@ -1438,7 +1438,7 @@ bool Send_USB_CMD(int Solt,byte CMD)
 		return false;
 	
 	outPacket[j++]=0x00;
-	outPacket[j++]=0x0f;
+	outPacket[j++]=UART_DATA_START;
 	outPacket[j++]=0x00;
 	outPacket[j++]=CMD;
 	outPacket[j++]=0x00;
@@ -1520,8 +1520,8 @@ bool Send_USB_CMD(int Solt,byte CMD)
 	                            
 	outPacket[j++]=(byte)check_sum;
 	
-	outPacket[j++]=0xff;
-	outPacket[j++]=0xff;
+	outPacket[j++]=DATA_END1;
+	outPacket[j++]=DATA_END2;
 	
 	ChargeData.dataReceived = false;
 	// SpecifiedDevice is not null-checked here; only DeviceFounded gates the send.
@@ -1756,7 +1756,7 @@ bool Send_USB_CMD(int Solt,byte CMD)
 
 			// A 0x0F-framed reply whose command is 0x57 uses a layout shifted by 4 bytes, parsed
 			// by Get_Machine_ID_2.
-			if(inPacket[1] == 0x0f && inPacket[3] == 0x57)
+			if(inPacket[1] == UART_DATA_START && inPacket[3] == CMD_PHONE_TO_MCU_MACHINE_ID)
 			{
 				Get_Machine_ID_2();
 			}
@@ -1768,7 +1768,7 @@ bool Send_USB_CMD(int Solt,byte CMD)
 							}
 							
 			}
-			else if(inPacket[1] == 0x5f)	 //单路充电器状态
+			else if(inPacket[1] == CMD_PHONE_TO_MCU_STATUS_FEED)	 //单路充电器状态
 			{
 				int chNo=inPacket[2];	
 			    Get_Charge_Data(chNo);
@@ -1776,19 +1776,19 @@ bool Send_USB_CMD(int Solt,byte CMD)
 				
 				
 			}
-			else if(inPacket[1] == 0x5a)	//系统设置输出
+			else if(inPacket[1] == CMD_PHONE_TO_MCU_SYSTEM_FEED)	//系统设置输出
 			{
 			   int chNo=inPacket[2];
 			   Get_System_Data(chNo);
 				    
 			}
-			else if(inPacket[1] == 0x57)
+			else if(inPacket[1] == CMD_PHONE_TO_MCU_MACHINE_ID)
 			{
                                 Get_Machine_ID();
 				check_Machin_Data=true;
 			}
 
-			else if(inPacket[1] == 0x55)	//本次记录数据
+			else if(inPacket[1] == CMD_PHONE_TO_MCU_TAKE_DATA)	//本次记录数据
 			{
 				 Get_B6DUO_ChargeInfo();
 			}
