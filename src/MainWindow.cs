@@ -2206,7 +2206,6 @@ bool Send_USB_CMD(int Solt,byte CMD)
   {
 	byte check=0;
 	string str="";
-	float divirder=1.0f;
 
 	Machine_info.core_type=System.Text.Encoding.ASCII.GetString(inPacket, 6, 6);	//byte 7 ~ byte 12
 	Machine_info.upgrade_type = inPacket[12];							//byte 13
@@ -2216,7 +2215,7 @@ bool Send_USB_CMD(int Solt,byte CMD)
 	Machine_info.customer_id  = inPacket[14] * 256 + inPacket[15];
 	Machine_info.language_id = inPacket[16];	//byte 17
 	// Version is major.minor from two bytes. For example, 3 and 4 give 3.04.
-	Machine_info.software_version = inPacket[17] * divirder + inPacket[18] * divirder / 100.0f;
+	Machine_info.software_version = inPacket[17] + inPacket[18] / 100.0f;
 	Machine_info.hardware_version = inPacket[19];	//byte 20
 	Machine_info.reserved = inPacket[20];
 	Machine_info.checksum = inPacket[21];					//byte 22
@@ -2325,7 +2324,6 @@ bool Send_USB_CMD(int Solt,byte CMD)
   { 
 	byte check = 0;
 	string str = "";
-	float divider = 1.0f;
 
 	Machine_info.core_type = System.Text.Encoding.ASCII.GetString(inPacket, 2, 6);		//byte 3 ~ byte 8
 	Machine_info.upgrade_type = inPacket[8];							//byte 9
@@ -2334,7 +2332,7 @@ bool Send_USB_CMD(int Solt,byte CMD)
 
 	Machine_info.customer_id  = inPacket[10] * 256 + inPacket[11];
 	Machine_info.language_id = inPacket[12];		//byte 13
-	Machine_info.software_version = inPacket[13] * divider + inPacket[14] * divider / 100.0f;
+	Machine_info.software_version = inPacket[13] + inPacket[14] / 100.0f;
 	Machine_info.hardware_version = inPacket[15];	//byte 16
 	Machine_info.reserved = inPacket[16];
 	Machine_info.checksum = inPacket[17];					//byte 18
@@ -2504,7 +2502,7 @@ private void Get_B6DUO_ChargeInfo()
 		if (Startdispaly[chNo])
 		{
 				disdata[0]=Current[chNo]*1.0 / 1000;
-				disdata[1]= (double)Voltage[chNo] *1.0/ 1000;
+				disdata[1]= Voltage[chNo]*1.0/ 1000;
 				disdata[2]=Batt_Tem[chNo] / 10;
 				disdata[3]=Caps[chNo];
 		 if(work_time[chNo] >= 1)
@@ -2523,7 +2521,7 @@ private void Get_B6DUO_ChargeInfo()
 			
 				chgForm.label_1DispalyTime.Text="Time:" + TimeSpan.FromSeconds((work_time[0]-1)).ToString();//显示运行时间
 				chgForm.label_1DisplayCurrent.Text="Current:"+(Current[0]*1.0/1000).ToString("0.0")+" A";      //显示电流
-				chgForm.label_1DispalyVoltage.Text="Voltage:"+((double)Voltage[0]*1.0/1000).ToString("0.00")+ "V"; //显示电压
+				chgForm.label_1DispalyVoltage.Text="Voltage:"+(Voltage[0]*1.0/1000).ToString("0.00")+ "V"; //显示电压
 				chgForm.label_1DisplayCapacity.Text="Capacity:"+Caps[0].ToString()+" mAh";  //记录总的充电容量
 				chgForm.label_1DisplayTemperature.Text="Temperature:"+(Batt_Tem[0]/10).ToString()+" ℃";//显示电池温度
 			 		
@@ -2540,7 +2538,7 @@ private void Get_B6DUO_ChargeInfo()
 				
 				chgForm.label_2DispalyTime.Text="Time:" + TimeSpan.FromSeconds((work_time[1]-1)).ToString();//显示运行时间
 				chgForm.label_2DisplayCurrent.Text="Current:"+(Current[1]*1.0/1000).ToString("0.0")+" A";      //显示电流
-				chgForm.label_2DispalyVoltage.Text="Voltage:"+((double)Voltage[1]*1.0/1000).ToString("0.00")+ "V"; //显示电压
+				chgForm.label_2DispalyVoltage.Text="Voltage:"+(Voltage[1]*1.0/1000).ToString("0.00")+ "V"; //显示电压
 				chgForm.label_2DisplayCapacity.Text="Capacity:"+Caps[1].ToString()+" mAh";  //记录总的充电容量
 				chgForm.label_2DisplayTemperature.Text="Temperature:"+(Batt_Tem[1]/10).ToString()+" ℃";//显示电池温度
 				
